@@ -19,7 +19,7 @@ namespace Plugin.SEM.Interfaces
 
         Task AbortTasksForTileLayerAsync(ITileLayer tileLayer);
         Task AbortTasksForTileLayerAsync(ITileLayer tileLayer, Type type);
-        void UpdateTasksForTileLayer(ITileLayer tileLayer, List<string> taskParametersNames, Datastructures.Stack stack);
+        void UpdateTasksForTileLayer(ITileLayer tileLayer, List<string> taskParametersNames, Datastructures::Stack stack);
 
         /// <summary>
         /// The object returned is passed to AddTasksToQueue or AddTilesetCleanUpTask so they run

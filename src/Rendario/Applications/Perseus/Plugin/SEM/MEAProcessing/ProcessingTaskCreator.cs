@@ -1,6 +1,5 @@
 using Maps.LoggingService;
 using Maps.Plugins.Interfaces;
-using Perseus.Base.Types.Implementations;
 using Plugin.SEM.Datastructures;
 using Plugin.SEM.Datastructures.Enums;
 using Plugin.SEM.Infrastructure;
@@ -13,12 +12,7 @@ using Datastructures = BraroTec.ProcessingService.TaskDefinitions.DataStructures
 using TaskParameters = BraroTec.ProcessingService.TaskDefinitions.TaskParameters;
 using BraroTec.ProcessingService.TaskDefinitions;
 using BraroTec.ProcessingService.TaskDefinitions.Enums;
-using BraroTec.ProcessingService.TaskDefinitions.VisualDefinition;
 using Rendario.Applications.Perseus.Plugin.SEM.MEA.Datastructures;
-using Rendario.Applications.Perseus.Plugin.SEM.Functional.Datastructures;
-using Rendario.Applications.Perseus.Plugin.SEM.Model.Project;
-using Rendario.Applications.Perseus.Plugin.SEM.Datastructures;
-using Rendario.Applications.Perseus.Plugin.SEM.MEA.Datastructures.ConstantsSem;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing
 {
@@ -42,7 +36,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing
         /// The parameter order is Y before X and cut before energy, unlike the property order, so
         /// positional calls must follow this signature.
         /// </summary>
-        public TileImageInfo(int iY, int iX, int iCut, int iE, int iChannel, int imageWidth, int imageHeight, double depth)
+        public TileImageInfo(int iY, int iX, int iCut, int iE, int iChannel, int imageWidth, int imageHeight, double depth = 0)
         {
             CutIndex = iCut;
             X = iX;

@@ -1,5 +1,3 @@
-using Rendario.Applications.Perseus.Plugin.SEM.Infrastructure;
-using Rendario.Applications.Perseus.Plugin.SEM.Interfaces;
 using Plugin.SEM.Interfaces;
 using System;
 using System.Collections.Generic;

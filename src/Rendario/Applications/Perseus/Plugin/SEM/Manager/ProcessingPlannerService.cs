@@ -8,7 +8,6 @@ using Rendario.Applications.Perseus.Plugin.SEM.MEA.Datastructures;
 using Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing;
 using Maps.LoggingService;
 using Maps.Plugins.Interfaces;
-using Maps.Plugins.Interfaces.Services;
 using Plugin.SEM.Datastructures;
 using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Infrastructure.Extensions;
