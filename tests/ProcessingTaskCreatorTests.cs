@@ -20,7 +20,7 @@ namespace Plugin.SEM.Tests
         /// A holder for the image of a 2 x 2 tileset (1000 x 800 px tiles), reference energy 1,
         /// registration and deconvolution on, all slices in one sub-stack.
         /// </summary>
-        private static ProcessingParametersHolder Holder(int cut, int energy, int x, int y, int energies = 3,
+        internal static ProcessingParametersHolder Holder(int cut, int energy, int x, int y, int energies = 3,
             bool hybrid = false, int tiles = 2, List<SubStack> subStacks = null)
         {
             var options = new ProcessingOptions { CanvasBorderSizePercent = 0.05 };
