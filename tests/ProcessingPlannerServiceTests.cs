@@ -13,14 +13,14 @@ using Xunit;
 namespace Plugin.SEM.Tests
 {
     /// <summary>
-    /// Each planner job through the start, as the host uses it, on a 2 x 2 tile layer at two
-    /// energies (reference 1) with registration and deconvolution on.
+    /// Each planner job through the start, as the host uses it, on a tile layer of 3 columns and 2
+    /// rows at two energies (reference 1) with registration and deconvolution on.
     /// </summary>
     public class ProcessingPlannerServiceTests
     {
         private readonly ProcessingServiceClient service = new ProcessingServiceClient();
         private readonly SemPlugin plugin;
-        private readonly TileLayer layer = new TileLayer("L", 2, 2) { TilePixelWidth = 100, TilePixelHeight = 100 };
+        private readonly TileLayer layer = new TileLayer("L", 3, 2) { TilePixelWidth = 100, TilePixelHeight = 100, OverlapX = 0.25, OverlapY = 0.5 };
         private readonly SemAcquisitionParameters acq = Helpers.Acq(2, 0);
         private readonly ProcessingParameters parameters;
 
@@ -53,7 +53,7 @@ namespace Plugin.SEM.Tests
 
         private string Received() => Helpers.Kinds(service.ReceivedTasks);
 
-        private string Cuts() => string.Join(",", service.ReceivedTasks.Select(t => ((VsTaskParameters)t).CutIndex));
+        private int[] Cuts() => service.ReceivedTasks.Select(t => ((VsTaskParameters)t).CutIndex).ToArray();
 
         [Fact]
         public void ProcessTileQueuesLiveTrackerAtTheFirstReferenceTileAndRawImageTasksOnlyWhenAsked()
@@ -62,18 +62,18 @@ namespace Plugin.SEM.Tests
             parameters.ProcessAfterAcquisition = false;
             Acquire(1);
             for (var plane = 0; plane < 2; plane++)
-                for (var x = 0; x < 2; x++)
+                for (var x = 0; x < 3; x++)
                     for (var y = 0; y < 2; y++)
                         Process(x, y, plane);
             Assert.Equal("LiveTracker", Received());
 
             parameters.ProcessAfterAcquisition = true;
             acq.IsMapsTileset = true;
-            Process(1, 1, 1);
+            Process(2, 1, 1);
             Assert.Equal("LiveTracker", Received());
 
             acq.IsMapsTileset = false;
-            Process(1, 1, 1);
+            Process(2, 1, 1);
             Assert.Equal("LiveTracker,TileStackRegistration,DeconvolutionSubstitute,StitchingAndStackRegistration", Received());
         }
 
@@ -83,11 +83,12 @@ namespace Plugin.SEM.Tests
             Acquire(2);
             ((SemPlaneInfo)parameters.PlaneInfos[0]).IsProcessed = ((SemPlaneInfo)parameters.PlaneInfos[1]).IsProcessed = true;
 
+            // A cut plans a registration per tile, a deconvolution substitute and a stitching.
             await plugin.ProcessingPlanner.SimulateAcquisitionAsync(layer);
-            Assert.Equal("1,1,1,1,1,1", Cuts());
+            Assert.Equal(Enumerable.Repeat(1, 8), Cuts());
 
             await plugin.ProcessingPlanner.SimulateAcquisitionAsync(layer, onlyMissing: false);
-            Assert.Equal("1,1,1,1,1,1,0,0,0,0,0,0,1,1,1,1,1,1", Cuts());
+            Assert.Equal(Enumerable.Repeat(1, 8).Concat(Enumerable.Repeat(0, 8)).Concat(Enumerable.Repeat(1, 8)), Cuts());
         }
 
         [Fact]
@@ -111,7 +112,9 @@ namespace Plugin.SEM.Tests
             Acquire(3);
             plugin.ProcessingPlanner.EnqueueTasksForLastCutOnceMoreIfNeeded(layer, true, false);
             Assert.Equal("StitchingAndStackRegistration,StitchingAndStackRegistration", Received());
-            Assert.Equal("1,2", Cuts());
+            Assert.Equal(new[] { 1, 2 }, Cuts());
+            var stitching = (StitchingAndStackRegistrationTaskParameters)service.ReceivedTasks[0];
+            Assert.Equal(new[] { 3, 2, 0.25, 0.5 }, new[] { stitching.NumTilesX, stitching.NumTilesY, stitching.TileSetOverlapX, stitching.TileSetOverlapY });
         }
 
         [Fact]
@@ -123,7 +126,7 @@ namespace Plugin.SEM.Tests
             PublicStates.S.SBFIJob_IsRunning.Value = true;
             Acquire(1);
             Suspend(true);
-            Process(1, 1, 1);
+            Process(2, 1, 1);
 
             PublicStates.S.SBFIJob_IsRunning.Value = false;
             plugin.ProcessingPlanner.EnqueueTasksForLastCutOnceMoreIfNeeded(layer, false, false);
@@ -134,7 +137,7 @@ namespace Plugin.SEM.Tests
         }
 
         [Theory]
-        [InlineData(6, 5, "Deconvolution,Deconvolution,Deconvolution,Deconvolution,StitchingAndStackRegistration,StitchingAndStackRegistration")]
+        [InlineData(6, 5, "Deconvolution,Deconvolution,Deconvolution,Deconvolution,Deconvolution,Deconvolution,StitchingAndStackRegistration,StitchingAndStackRegistration")]
         [InlineData(3, 2, "DeconvolutionSubstitute,StitchingAndStackRegistration,DeconvolutionSubstitute,StitchingAndStackRegistration")]
         public void NeighboursAreDeconvolvedOnlyAfterThreeConsecutiveCuts(int cuts, int cut, string kinds)
         {
@@ -167,7 +170,7 @@ namespace Plugin.SEM.Tests
             plugin.ProjectHelper.SemSettingsService.Settings.Processing.AmiraPrecomputeEnabled = true;
             Acquire(1);
             Suspend(true);
-            Process(1, 1, 1);
+            Process(2, 1, 1);
             plugin.ProcessingPlanner.AbortHybridFileGeneration(layer);
             Suspend(false);
             Assert.Equal("TileStackRegistration,DeconvolutionSubstitute,StitchingAndStackRegistration", Received());
@@ -178,7 +181,7 @@ namespace Plugin.SEM.Tests
         {
             Acquire(1);
             Suspend(true);
-            Process(1, 1, 1);
+            Process(2, 1, 1);
             Assert.Empty(service.ReceivedTasks);
 
             Suspend(false);
