@@ -17,8 +17,8 @@ namespace Plugin.SEM.Tests
     public class ProcessingTaskCreatorTests
     {
         /// <summary>
-        /// A holder for the image of a 2 x 2 tileset (1000 x 800 px tiles), reference energy 1,
-        /// registration and deconvolution on, all slices in one sub-stack.
+        /// A holder for the image of a tileset of tiles + 1 columns and tiles rows (1000 x 800 px
+        /// tiles), reference energy 1, registration and deconvolution on, all slices in one sub-stack.
         /// </summary>
         internal static ProcessingParametersHolder Holder(int cut, int energy, int x, int y, int energies = 3,
             bool hybrid = false, int tiles = 2, List<SubStack> subStacks = null)
@@ -69,12 +69,11 @@ namespace Plugin.SEM.Tests
 
         [Theory]
         [InlineData(2, TransformationType.LowSlip)]
-        [InlineData(0, TransformationType.Sliding)]
-        public void BetweenCutsTypeIsLowSlipForMultiTileSets(int tiles, TransformationType expected)
+        [InlineData(1, TransformationType.Sliding)]
+        public void BetweenCutsTypeIsLowSlipForMultiTileSets(int columns, TransformationType expected)
         {
-            var p = Holder(0, 1, 0, 0, tiles: tiles);
-            p.TilesetParameters.Nx = tiles == 0 ? 1 : tiles;
-            p.TilesetParameters.Ny = tiles == 0 ? 1 : tiles;
+            var p = Holder(0, 1, 0, 0, tiles: 1);
+            p.TilesetParameters.Nx = columns;
             Assert.Equal(expected, ((TileStackRegistrationTaskParameters)ProcessingTaskCreator.CreateRegistrationTask(p)).BetweenCutsTransformType);
         }
 
