@@ -27,10 +27,12 @@ namespace Plugin.SEM.Tests
         }
 
         [Fact]
-        public void NoPreviousNeighbourWhenTheCutOrTheNeighbourIsNotBoundOnwards()
+        public void NoNeighbourAcrossAChainBreak()
         {
+            // Cut 3 is not bound to cut 4: its previous cut stays in reach, its next does not.
             acq.Plane(7).IsBoundToNext = false;
-            Assert.Equal(-2, Neighbour(3, SearchDirection.Previous));
+            Assert.Equal(2, Neighbour(3, SearchDirection.Previous));
+            Assert.Equal(-2, Neighbour(3, SearchDirection.Next));
 
             acq.Plane(7).IsBoundToNext = true;
             acq.Plane(5).IsBoundToNext = false;

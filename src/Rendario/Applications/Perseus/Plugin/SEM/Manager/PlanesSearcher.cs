@@ -29,8 +29,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 			var search = acq.ProcessingParameters.PlaneInfos.Values.ToList()
 							.Where(x => (x.PlaneIndex) / noe == cut);
 
-			// this is an uninterupted sequence - so if we are here previous cuts always exist - test in the statement.
-			if (searchDirection == SearchDirection.Previous && search.Any(x => !x.IsBoundToNext))
+			// The next cut is reached only when this cut is bound onwards; the previous cut's own
+			// onward binding is tested below.
+			if (searchDirection == SearchDirection.Next && search.Any(x => !x.IsBoundToNext))
 			{
 				return false;
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -25,8 +26,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 		private readonly DataStorageSettings dataStorage;
 		private readonly IProcessingHelperNoExtDep projectHelper;
 
-		private readonly Dictionary<ITileLayer, Tuple<Task, CancellationTokenSource>> tasks =
-			new Dictionary<ITileLayer, Tuple<Task, CancellationTokenSource>>();
+		private readonly ConcurrentDictionary<ITileLayer, Tuple<Task, CancellationTokenSource>> tasks =
+			new ConcurrentDictionary<ITileLayer, Tuple<Task, CancellationTokenSource>>();
 
 		public ProcessingPlannerService(
 			ISemProcessingManager manager,
@@ -133,10 +134,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 				token
 			);
 			// sibling to remove tileLayer from the dictionary
-			Task continueWith = parentTask.ContinueWith(x => tasks.Remove(tileLayer));
-			// Add throws if a simulation for this tile layer is already registered. The entry is
+			Task continueWith = parentTask.ContinueWith(x => tasks.TryRemove(tileLayer, out _));
+			// Throws if a simulation for this tile layer is already registered. The entry is
 			// added before Start so an abort can always find it.
-			tasks.Add(tileLayer, Tuple.Create(continueWith, tempCts));
+			if (!tasks.TryAdd(tileLayer, Tuple.Create(continueWith, tempCts)))
+			{
+				throw new ArgumentException($@"A simulation is already running for {tileLayer.DisplayName}");
+			}
 			parentTask.Start();
 			return continueWith;
 		}
@@ -146,14 +150,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 		/// </summary>
 		public async Task AbortAcquisitionSimulationAsync(ITileLayer tileLayer)
 		{
-			if (tasks.ContainsKey(tileLayer))
+			// Removed before cancelling, in one step with the lookup. The continuation's own
+			// TryRemove then finds no entry and returns false.
+			if (tasks.TryRemove(tileLayer, out Tuple<Task, CancellationTokenSource> tuple))
 			{
-				Tuple<Task, CancellationTokenSource> tuple = tasks[tileLayer];
 				CancellationTokenSource cts = tuple.Item2;
 				Task task = tuple.Item1;
-				// Removed before cancelling. The continuation's own Remove then finds no entry and
-				// returns false.
-				tasks.Remove(tileLayer);
 				cts.Cancel();
 				await task;
 			}
@@ -370,10 +372,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 			);
 		}
 
-		public void AbortHybridFileGeneration(ITileLayer tileLayer)
+		public Task AbortHybridFileGeneration(ITileLayer tileLayer)
 		{
 			Log.Info(this, $@"TileLayer: {tileLayer.DisplayName}");
-			manager.AbortTasksForTileLayerAsync(tileLayer, typeof(HybridLdmFeedTaskParameters));
+			return manager.AbortTasksForTileLayerAsync(tileLayer, typeof(HybridLdmFeedTaskParameters));
 		}
 
 		public void EnqueueTasksForNeighborsReprocessing(ITileLayer tileLayer, int cutIndex)
