@@ -79,14 +79,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing
         private static int GetTileImageWidth_px(ProcessingParametersHolder p)
         {
             if (p.TilesetParameters.ScanSetForSingleTile.ReducedArea != null)
-                return (int) ((double) p.TileImage.Width_px*p.TilesetParameters.ScanSetForSingleTile.ReducedArea.Value.Width);
+                return (int) (p.TileImage.Width_px*p.TilesetParameters.ScanSetForSingleTile.ReducedArea.Value.Width);
             return p.TileImage.Width_px;
         }
 
         private static int GetTileImageHeight_px(ProcessingParametersHolder p)
         {
             if (p.TilesetParameters.ScanSetForSingleTile.ReducedArea != null)
-                return (int) ((double) p.TileImage.Height_px*p.TilesetParameters.ScanSetForSingleTile.ReducedArea.Value.Height);
+                return (int) (p.TileImage.Height_px*p.TilesetParameters.ScanSetForSingleTile.ReducedArea.Value.Height);
             return p.TileImage.Height_px;
         }
 

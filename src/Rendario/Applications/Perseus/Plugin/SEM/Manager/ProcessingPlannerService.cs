@@ -554,8 +554,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 			// Uses the bottom-right tile and the last energy, the final image acquired for the
 			// cut.
 			p.TileImage = new TileImageInfo(
-				(int) tileLayer.Rows - 1,
-				(int) tileLayer.Columns - 1,
+				tileLayer.Rows - 1,
+				tileLayer.Columns - 1,
 				nearestCut,
 				acq.MeaSettings.NumberOfUsedEnergyLevels - 1,
 				0,
