@@ -551,11 +551,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing
                 GaussStDev = p.TilesetProcessingOptions.LiveTracker.LiveTrackerGaussStDev
             };
 
-            // inputFile and outputFile repeat the paths already set on ltParameters.
-            var inputFile = ds.GetTileImagePath(tileSetName, TilesetSubDirs.Sectiongrid,
-                currentTile.CutIndex, currentTile.EnergyIndex, nE, currentTile.Channel, currentTile.X, currentTile.Y, p.TilesetProcessingOptions.VsVersion);
-            var outputFile = GetLiveTrackerOutputImagePath(p.DataStorage, tileSetName, currentTile.CutIndex, currentTile.EnergyIndex, nE, currentTile.Channel, currentTile.X, currentTile.Y, p.TilesetProcessingOptions.VsVersion);
-          
             return ltParameters;
         }
 
