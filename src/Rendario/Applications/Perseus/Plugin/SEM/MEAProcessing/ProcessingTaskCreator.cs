@@ -254,9 +254,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing
                 {
                     for (int iTileX = 0; iTileX < p.TilesetParameters.Nx; iTileX++)
                     {
-                        string sigma = Path.Combine(p.DataStorage.GetTilesetSubDirPath(tileSetName, TilesetSubDirs.Registration, p.TilesetProcessingOptions.VsVersion),
+                        string registration = Path.Combine(p.DataStorage.GetTilesetSubDirPath(tileSetName, TilesetSubDirs.Registration, p.TilesetProcessingOptions.VsVersion),
                             new TileStackRegistrationTaskParameters().GetOutputImageFilename(cutIndex, iE, iTileX, iTileY, ".tif"));
-                        filePathsToDelete.Add(sigma);
+                        filePathsToDelete.Add(registration);
 
                         string deconvolution = Path.Combine(p.DataStorage.GetTilesetSubDirPath(tileSetName, TilesetSubDirs.Deconvolution, p.TilesetProcessingOptions.VsVersion),
                             new DeconvolutionTaskParameters().GetOutputImageFilename(cutIndex, iE, iTileX, iTileY, ".tif"));
@@ -292,8 +292,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing
             int liveTrackerEnergyIndex = GetLiveTrackerEnergyIndex(p.TileEnergyInfo);
             int sliceIndex = cutIndex * nE + liveTrackerEnergyIndex;
             string filePathToDelete = GetLiveTrackerOutputImagePath(p.DataStorage, tileSetName, cutIndex, liveTrackerEnergyIndex, nE, p.TileImage.Channel,
-                0,
-                0, p.TilesetProcessingOptions.VsVersion);
+                LiveTrackerTileXIndex,
+                LiveTrackerTileYIndex, p.TilesetProcessingOptions.VsVersion);
 
             return new LiveTrackerSliceCleanUpTaskParameters()
             {
