@@ -151,10 +151,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 		/// </summary>
 		private void Dispatch()
 		{
-			while (!isSuspended && queue.Any())
+			// Sorted once per call. OrderBy is stable, so the oldest task of the highest priority
+			// comes first.
+			foreach (Tuple<ITileLayer, TaskParameters, TaskPriority> next in queue.OrderBy(x => x.Item3).ToList())
 			{
-				// OrderBy is stable, so the oldest task of the highest priority comes first.
-				Tuple<ITileLayer, TaskParameters, TaskPriority> next = queue.OrderBy(x => x.Item3).First();
+				if (isSuspended)
+				{
+					return;
+				}
 				queue.Remove(next);
 				processingService.EnqueueTask(next.Item2);
 			}
